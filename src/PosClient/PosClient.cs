@@ -43,7 +43,7 @@ namespace LormeDor.Front.Plugins.Calteza.PosClient
         /// </summary>
         public async Task<CscCard> BindCardToOrder(Guid orderId, String card)
         {
-            HttpResponseMessage response = await GetAsync($"{BaseAddress}/orders/{orderId}/bindcard/{card}");
+            HttpResponseMessage response = await GetAsync($"orders/{orderId}/bindcard/{card}");
             var content = await response.Content.ReadAsStringAsync();
             // 503 is checked before the general failure, so an unavailable server raises
             // CscServerUnavailableException rather than PosException.
