@@ -357,18 +357,16 @@ namespace LormeDor.Front.Plugins.Calteza.UI
                         _currentCard = _httpClient.GetCardInfo(_currentCardNumber).Result;
                     else
                         _currentCard = _httpClient.GetCardInfo(_currentCardGuid).Result;
-                    // A null result keeps the raw number or Guid in the fields instead of clearing
-                    // them as the success path does.
+                    // Clearing the raw input after the lookup, whether the card was found or not,
+                    // keeps the next read from mistaking stale values for a new scan.
+                    _currentCardNumber = null;
+                    _currentCardGuid = Guid.Empty;
                     if (_currentCard == null)
                     {
                         cancel.Cancel();
                         UiCaller.ShowMessageBox("Карта не найдена в системе лояльности!");
                         return;
                     }
-                    // Clearing the raw input after a successful lookup keeps the next read from
-                    // mistaking stale values for a new scan.
-                    _currentCardNumber = null;
-                    _currentCardGuid = Guid.Empty;
                     // Cancelling the token is what closes the progress popup opened above, so it
                     // runs on every exit path of the lookup.
                     cancel.Cancel();
