@@ -20,8 +20,8 @@ namespace LormeDor.Front.Plugins.Calteza.UI
         private readonly CscKeyboardListener _keyboardListener;
         private readonly PosClient.PosHttpClient _httpClient = new PosClient.PosHttpClient();
         /// <summary>
-        /// Auto-reset, so each signal releases exactly one wait; a signal left over from an earlier
-        /// scan can satisfy the next wait immediately.
+        /// Auto-reset, so each signal releases exactly one wait; it is reset before each scanner read
+        /// so a signal left over from an earlier scan does not satisfy the next wait.
         /// </summary>
         private readonly AutoResetEvent _qrReceived = new AutoResetEvent(false);
         private readonly System.Reactive.Disposables.CompositeDisposable _subscriptions;
@@ -418,8 +418,10 @@ namespace LormeDor.Front.Plugins.Calteza.UI
                 case ReaderType.Scanner:
                     PluginContext.Log.Info("Выбрано считывание сканером");
                     // Cleared before subscribing so that input buffered by the listener before
-                    // this prompt is not taken as the scanned code.
+                    // this prompt, or a signal left from an earlier scan, is not taken as the
+                    // scanned code.
                     _keyboardListener.Clear();
+                    _qrReceived.Reset();
                     _keyboardListener.QrCardReceived += ChangeCurrentCardNumber;
                     _keyboardListener.QrGuidReceived += ChangeCurrentCardGuid;
                     var cts = new CancellationTokenSource();

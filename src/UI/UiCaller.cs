@@ -36,10 +36,9 @@ namespace LormeDor.Front.Plugins.Calteza.UI
                 dialog.AllowsTransparency = true;
                 dialog.Owner = null;
                 dialog.Show();
-                while (!cancellationToken.IsCancellationRequested)
-                {
-                }
-                dialog.Close();
+                // Closing is queued back to the dispatcher on cancellation, so the dispatcher
+                // thread stays free to paint the dialog meanwhile.
+                cancellationToken.Register(() => dialog.Dispatcher.InvokeAsync(dialog.Close));
             }, DispatcherPriority.Normal, cancellationToken);
         }
 
