@@ -44,12 +44,11 @@ namespace LormeDor.Front.Plugins.Calteza.UI
             var bindCardBtn = new Button("Привязка карты к заказу", BindCardToOrder);
             // The button registrations are collected so that a single Dispose removes them all
             // from the POS.
-            var buttons = new System.Reactive.Disposables.CompositeDisposable();
-            buttons.Add(PluginContext.Integration.AddButton(cardInfoBtn));
-            buttons.Add(PluginContext.Integration.AddButton(cardActivationBtn));
-            buttons.Add(PluginContext.Integration.AddButton(bindCardBtn));
-            buttons.Add(PluginContext.Integration.AddButton(cardBonusesBtn));
-            _subscriptions = buttons;
+            _subscriptions = new System.Reactive.Disposables.CompositeDisposable();
+            _subscriptions.Add(PluginContext.Integration.AddButton(cardInfoBtn));
+            _subscriptions.Add(PluginContext.Integration.AddButton(cardActivationBtn));
+            _subscriptions.Add(PluginContext.Integration.AddButton(bindCardBtn));
+            _subscriptions.Add(PluginContext.Integration.AddButton(cardBonusesBtn));
         }
 
 
@@ -78,7 +77,7 @@ namespace LormeDor.Front.Plugins.Calteza.UI
             {
                 // Blocking on Result wraps server failures in AggregateException, which is the
                 // only type the catch handles.
-                var card = _httpClient.BindCardToOrder(orderId, _currentCard.RefCard).Result;
+                _ = _httpClient.BindCardToOrder(orderId, _currentCard.RefCard).Result;
                 UiCaller.ShowMessageBox("Карта успешно привязана к заказу");
                 PluginContext.Log.Info($"Карта {_currentCard.Number} успешно привязана к заказу {PluginContext.Operations.GetOrderById(orderId).Number}");
             }

@@ -50,13 +50,12 @@ namespace LormeDor.Front.Plugins.Calteza.UI
         {
             if (Application.Current.Dispatcher == null)
                 return null;
-            var result = Application.Current.Dispatcher.Invoke(() =>
+            return Application.Current.Dispatcher.Invoke(() =>
             {
                 var dialog = new QrWindow();
                 dialog.ShowDialog();
                 return dialog.QrCode;
             });
-            return result;
         }
     }
 }
