@@ -1,5 +1,4 @@
 using System;
-using Resto.Front.Api;
 
 namespace LormeDor.Front.Plugins.Calteza.PosClient
 {
